@@ -301,8 +301,8 @@ public class Blueberry : ActionUnit
 	animations.SetAnimationTime("FlipSpeed", primaryChargedJumpTime / ActionHaste);
 	animations.SetAnimationTime("FlipSpeed", primaryChargedJumpTime / ActionHaste, false);
 
-	animations.SetAnimationTime("KickSpeed", secondaryComboTime / ActionHaste);
-	animations.SetAnimationTime("KickSpeed", secondaryComboTime / ActionHaste, false);
+	animations.SetAnimationTime("KickSpeed", secondaryChargedComboTime / ActionHaste);
+	animations.SetAnimationTime("KickSpeed", secondaryChargedComboTime / ActionHaste, false);
 
 	animations.SetAnimationTime("TeleportSpeed", primaryAttackTime / ActionHaste);
 	// The teleport animation's two states use different lengths: the attack time and the teleport

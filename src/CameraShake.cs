@@ -30,8 +30,8 @@ public class CameraShake : MonoBehaviour
 
     private void Update()
     {
-        // Both keys must go down on the same frame; once disabled, shaking never resumes.
-        if (Input.GetKeyDown(KeyCode.LeftShift) && Input.GetKeyDown(KeyCode.X))
+        // X pressed while LeftShift is held; once disabled, shaking never resumes.
+        if (Input.GetKey(KeyCode.LeftShift) && Input.GetKeyDown(KeyCode.X))
         {
             disabled = true;
         }

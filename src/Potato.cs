@@ -9,7 +9,7 @@ public class Potato : Unit {
 	private static float launchDistance = 8;
 	private static float launchSpeed = 30;
 	/// <summary>
-	/// Counted down by 1 per update in OnUpdate.
+	/// Counted down by frame time in OnUpdate.
 	/// </summary>
 	private Timer lifetimeTimer = new Timer(5);
 
@@ -42,8 +42,8 @@ public class Potato : Unit {
 		base.OnUpdate();
 	
 		if (!lifetimeTimer.done) {
-			// Steps by 1 each update, not by frame time.
-			lifetimeTimer.TimerUpdate(1f);
+			// Steps by frame time.
+			lifetimeTimer.TimerUpdate(Time.deltaTime);
 			if (lifetimeTimer.done) {
 				Die();
 			}

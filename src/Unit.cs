@@ -255,9 +255,9 @@ public class Unit : LevelLayerObject, IHaveCollisionAgent, IGet2DPosition
 
         if(dead)
         {
-            // The death timer is ticked with a fixed 1 rather than deltaTime. The unit unloads
+            // The death timer is ticked by frame time. The unit unloads
             // when it completes.
-            deathTimer.TimerUpdate(1f);
+            deathTimer.TimerUpdate(Time.deltaTime);
             if(deathTimer.done)
             {
                 UnloadForPlay();
@@ -288,8 +288,7 @@ public class Unit : LevelLayerObject, IHaveCollisionAgent, IGet2DPosition
 
     public void Heal(int healing)
     {
-        // Healing can raise health to one above maxHealth.
-        health = Mathf.Min(health + healing, maxHealth + 1);
+        health = Mathf.Min(health + healing, maxHealth);
         hpBar.UpdateVisual(health);
     }
 
@@ -354,7 +353,7 @@ public class Unit : LevelLayerObject, IHaveCollisionAgent, IGet2DPosition
             buffs.Add(B, B);
             // A new buff starts at stack 1 and receives OnStart before its first OnStackAdded.
             buffs[B].stackCount++;
-            buffs[B].holder = this;
+            buffs[B].holder = (ActionUnit)this;
             buffs[B].OnStart();
             buffs[B].OnStackAdded();
         }

@@ -60,7 +60,7 @@ public class Behavior : InputSource
     public Unit target;
     public float distance;
     /// <summary>
-    /// The ground ends within 5 units behind the unit (seen from the target), where a push could
+    /// The ground ends within 8 units behind the unit (seen from the target), where a push could
     /// throw it off.
     /// </summary>
     public bool cornered;
@@ -164,7 +164,7 @@ public class Behavior : InputSource
         current = strategies[best];
         target = Pick(current.wantsPotato);
         distance = Vector3.Distance(position, target.Get2DPosition());
-        cornered = !Pathing.DirectPathHasNoHoles(position, position - Toward(target.Get2DPosition()) * 5f, unit.GetCollisionAgent().GetColliderRadius());
+        cornered = !Pathing.DirectPathHasNoHoles(position, position - Toward(target.Get2DPosition()) * 8f, unit.GetCollisionAgent().GetColliderRadius());
         current.Act(this);
     }
 

@@ -64,7 +64,7 @@ public class ActionStrategy : Strategy
     /// <summary>
     /// Seconds unused after which the score stops rising.
     /// </summary>
-    private const float period = 10f;
+    private const float period = 8f;
 
     public float min;
     public float max;
@@ -74,9 +74,13 @@ public class ActionStrategy : Strategy
     public float hold;
     /// <summary>
     /// How far the move carries the unit along the aim (negative: backwards); it starts only when
-    /// that path has ground under it.
+    /// that path, and 40% more, has ground under it.
     /// </summary>
     public float travel;
+    /// <summary>
+    /// The travel starts at the target, where the move first takes the unit.
+    /// </summary>
+    public bool past;
     /// <summary>
     /// Seconds ahead of the enemy's motion to aim.
     /// </summary>
@@ -89,6 +93,10 @@ public class ActionStrategy : Strategy
     /// Aims away from the target for the second press, for combos built facing backwards.
     /// </summary>
     public bool reverse;
+    /// <summary>
+    /// Faces away from the target for the whole move, for moves that strike behind.
+    /// </summary>
+    public bool away;
 
     private Move move;
     private int step;
@@ -115,11 +123,10 @@ public class ActionStrategy : Strategy
         {
             fit /= 3f;
         }
-        if (!Opener(behavior.unit).Ready)
-        {
-            fit /= 5f;
-        }
-        return 0.9f * fit * Mathf.Min(1f, 0.2f + (behavior.clock - lastUsed) / period);
+        // Unused for over a period, the move minds its fit less and less, so it gets its turn.
+        float unused = (behavior.clock - lastUsed) / period;
+        fit += (1f - fit) * Mathf.Clamp01(unused - 1f);
+        return 0.9f * fit * Mathf.Min(1f, 0.2f + unused) * (Opener(behavior.unit).Ready ? 1f : 0.2f);
     }
 
     public override void Act(Behavior behavior)
@@ -130,12 +137,13 @@ public class ActionStrategy : Strategy
         bool charged = move == Move.Charge || move == Move.ChargedCombo;
         Action opener = Opener(unit);
         Vector3 aim = behavior.Toward(behavior.Predict(lead == null ? 0f : lead(behavior)));
-        behavior.aimDirection = aim;
+        Vector3 facing = away ? -aim : aim;
+        behavior.aimDirection = facing;
 
         if (step == 0)
         {
-            Vector3 position = unit.Get2DPosition();
-            bool clear = Pathing.DirectPathHasNoHoles(position, position + aim * travel, unit.GetCollisionAgent().GetColliderRadius());
+            Vector3 from = past ? behavior.target.Get2DPosition() : unit.Get2DPosition();
+            bool clear = Pathing.DirectPathHasNoHoles(from, from + facing * travel * 1.4f, unit.GetCollisionAgent().GetColliderRadius());
             if (behavior.distance > max)
             {
                 behavior.Walk(aim);
@@ -150,7 +158,7 @@ public class ActionStrategy : Strategy
             {
                 behavior.Walk(-aim);
             }
-            else if (!clear || behavior.cornered && waited < 1.5f)
+            else if (!clear || behavior.cornered)
             {
                 // Circles the target to get open ground behind and along the move.
                 behavior.Walk(Behavior.Turn(aim, 1f));
@@ -204,7 +212,7 @@ public class ActionStrategy : Strategy
         }
         // Pressed in pulses of 0.1 s while the first action runs, so a missed edge gets another.
         bool press = current != null && (int)(time * 10f) % 2 == 0;
-        behavior.aimDirection = reverse ? -aim : aim;
+        behavior.aimDirection = reverse ? -facing : facing;
         behavior.primary = press && move == Move.PrimaryCombo;
         behavior.secondary = press && move != Move.PrimaryCombo;
     }

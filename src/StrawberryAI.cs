@@ -16,9 +16,9 @@ public static class StrawberryAI
             new ActionStrategy("Carrot", Move.Tap, 0f, Strawberry.AIPrimaryRange) { hold = Strawberry.primaryChannelTime },
             new ActionStrategy("Charged carrot", Move.Charge, Strawberry.primaryRange, Strawberry.AIPrimaryChargedRange),
             new ActionStrategy("Grapple", Move.Secondary, Strawberry.primaryChargedRange, grapple),
-            new ActionStrategy("Leap", Move.PrimaryCombo, Strawberry.primaryComboDistance, grapple),
-            // After a hit the dash hops back about its own length.
-            new ActionStrategy("Dash", Move.SecondaryCombo, 0f, Strawberry.secondaryComboAttackLength) { travel = -Strawberry.secondaryComboAttackLength },
+            new ActionStrategy("Leap", Move.PrimaryCombo, Strawberry.primaryComboDistance, grapple) { travel = Strawberry.primaryComboDistance, past = true },
+            // After a hit the dash hops back more than its own length, often pushed on.
+            new ActionStrategy("Dash", Move.SecondaryCombo, 0f, Strawberry.secondaryComboAttackLength) { travel = -1.5f * Strawberry.secondaryComboAttackLength },
             new ActionStrategy("Volley", Move.ChargedCombo, 0f, Strawberry.AIPrimaryChargedRange)));
     }
 }

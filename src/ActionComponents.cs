@@ -123,8 +123,7 @@ public class ConditionalComponent : ActionComponent, IDecayToMoveComp
 
     public float GetRemainingMove()
     {
-        IDecayToMoveComp move = active as IDecayToMoveComp;
-        return move == null ? 0f : move.GetRemainingMove();
+        return (active as IDecayToMoveComp)?.GetRemainingMove() ?? 0f;
     }
 }
 

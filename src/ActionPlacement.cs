@@ -23,8 +23,8 @@ public class ActionPlacement
     private readonly bool sumMoves;
     private readonly float moveCalc;
 
-    public ActionPlacement(float offset, IDecayToMoveComp move, float angle = 0, bool sumMoves = false, float moveCalc = 0)
-        : this(offset, new IDecayToMoveComp[] { move }, angle, sumMoves, moveCalc)
+    public ActionPlacement(float offset, IDecayToMoveComp move, float angle = 0, bool sumMoves = false)
+        : this(offset, new IDecayToMoveComp[] { move }, angle, sumMoves)
     {
     }
 

@@ -43,7 +43,6 @@ public class DamageEffect : ActionEffect
     Push push;
     int damage;
     DamageVisualType visualType;
-    bool showSplats;
     LoseScreen.TextInfo methodInfo;
     Action castingAction;
 
@@ -52,7 +51,6 @@ public class DamageEffect : ActionEffect
         this.push = push;
         this.damage = damage;
         this.visualType = visualType;
-        this.showSplats = showSplats;
         this.methodInfo = methodInfo;
     }
 

@@ -7,14 +7,12 @@ using UnityEngine;
 /// </summary>
 public class ExecuteOnTargetsComponent : ActionComponent
 {
-    ActionUnit caster;
     ActionEffect[] effects;
     List<Unit> targets = new List<Unit>();
     EffectSource source = new EffectSource();
 
     public ExecuteOnTargetsComponent(ActionUnit caster, params ActionEffect[] effects)
     {
-        this.caster = caster;
         this.effects = effects;
         source.component = this;
         source.caster = caster;
@@ -45,26 +43,12 @@ public class ExecuteOnTargetsComponent : ActionComponent
     {
         source.action = action;
         source.parryable = action;
-        Locate();
-        for (int i = 0; i < targets.Count; i++)
-        {
-            foreach (ActionEffect effect in effects)
-            {
-                effect.Impact(source, targets[i]);
-            }
-        }
+        Apply((effect, target) => effect.Impact(source, target));
     }
 
     public override void OnStageUpdate(Action action, float time, float duration)
     {
-        Locate();
-        for (int i = 0; i < targets.Count; i++)
-        {
-            foreach (ActionEffect effect in effects)
-            {
-                effect.Persist(source, targets[i]);
-            }
-        }
+        Apply((effect, target) => effect.Persist(source, target));
     }
 
     public override void OnStageFinish(Action action)
@@ -76,9 +60,21 @@ public class ExecuteOnTargetsComponent : ActionComponent
         }
     }
 
+    void Apply(System.Action<ActionEffect, Unit> hook)
+    {
+        Locate();
+        for (int i = 0; i < targets.Count; i++)
+        {
+            foreach (ActionEffect effect in effects)
+            {
+                hook(effect, targets[i]);
+            }
+        }
+    }
+
     void Locate()
     {
-        source.location = caster.transform.position;
-        source.direction = caster.actionFacing;
+        source.location = source.caster.transform.position;
+        source.direction = source.caster.actionFacing;
     }
 }

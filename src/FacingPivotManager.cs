@@ -16,7 +16,7 @@ public class FacingPivotManager : MonoBehaviour
     private Unit unit;
 
     private bool pivotsEnabled = true;
-    private Vector3 legDirection = Vector3.zero;
+    private Vector3 legDirection;
     private Quaternion[] savedRotations;
 
     public void SetPivotsEnabled(bool value)

@@ -8,7 +8,6 @@ using UnityEngine;
 /// </summary>
 public class Missile : PooledObject, IParryable
 {
-    [SerializeField]
     public float radius = 0.5f;
     [SerializeField]
     private Transform visualRoot;

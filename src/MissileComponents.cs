@@ -180,7 +180,7 @@ public class DelayedExplosionMissileComponent : MissileComponent
     public DelayedExplosionMissileComponent(ObjectPool<AnimatedEffect> pool, int damage, DamageEffect.Push push, float delay, ISearchArea area, bool showSplats)
     {
         this.pool = pool;
-        this.damage = new DamageEffect(new DamageEffect.Push(push.amount, DamageEffect.PushType.Radial), damage, DamageEffect.DamageVisualType.None, showSplats);
+        this.damage = new DamageEffect(new DamageEffect.Push(push.amount, DamageEffect.PushType.Radial), damage);
         this.delay = delay;
         this.area = area;
     }

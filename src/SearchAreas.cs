@@ -19,33 +19,17 @@ public interface ISearchArea
 
 public abstract class SearchArea : ISearchArea
 {
-    /// <summary>
-    /// Every unit that is loaded for play and not dead, of every team.
-    /// </summary>
-    public static List<Unit> LivingUnits()
-    {
-        List<Unit> units = new List<Unit>();
-        foreach (Unit unit in Object.FindObjectsOfType<Unit>())
-        {
-            if (unit.LoadedForPlay && !unit.dead)
-            {
-                units.Add(unit);
-            }
-        }
-        return units;
-    }
-
     public List<Unit> FindUnits(Vector3 position, Vector3 direction)
     {
         Vector3 forward = new Vector3(direction.x, 0, direction.z).normalized;
         List<Unit> found = new List<Unit>();
-        foreach (Unit unit in LivingUnits())
+        foreach (Unit unit in Object.FindObjectsOfType<Unit>())
         {
             Vector3 d = unit.transform.position - position;
             // Offset in the area's frame: x to the right of the facing, y along it.
             float x = d.x * forward.z - d.z * forward.x;
             float y = d.x * forward.x + d.z * forward.z;
-            if (Overlaps(x, y, unit.GetCollisionAgent().GetColliderRadius()))
+            if (unit.LoadedForPlay && !unit.dead && Overlaps(x, y, unit.GetCollisionAgent().GetColliderRadius()))
             {
                 found.Add(unit);
             }

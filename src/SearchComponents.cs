@@ -301,7 +301,7 @@ public class SearchExecuteComponent : AttackComponent
 
         List<Unit> candidates = area.FindUnits(effectSource.location, effectSource.direction);
         candidates.RemoveAll(unit => !caster.IsAgainst(unit));
-        candidates.AddRange(tracker.AddedTargets);
+        candidates.AddRange(tracker.addedTargets);
         foreach (Unit unit in candidates)
         {
             // An Impact may end the stage (an advance trigger); then nothing more is hit.
@@ -334,7 +334,7 @@ public class TargetTracker
     bool reHit;
     HashSet<(object, Unit)> hits = new HashSet<(object, Unit)>();
     Dictionary<Unit, object> stageHitters = new Dictionary<Unit, object>();
-    List<Unit> addedTargets = new List<Unit>();
+    internal List<Unit> addedTargets = new List<Unit>();
 
     public TargetTracker(bool multipleHit = false, bool reHit = false)
     {
@@ -357,11 +357,6 @@ public class TargetTracker
     public bool HasTarget(object component, Unit target)
     {
         return hits.Contains((component, target));
-    }
-
-    internal List<Unit> AddedTargets
-    {
-        get { return addedTargets; }
     }
 
     internal void Reset()

@@ -62,7 +62,7 @@ public class ActionStrategy : Strategy
     public enum Move { Tap, Charge, Secondary, PrimaryCombo, SecondaryCombo, ChargedCombo }
 
     /// <summary>
-    /// Seconds unused after which the score stops rising.
+    /// Time scale (seconds) of how an unused move's score rises; see Score.
     /// </summary>
     private const float period = 8f;
 

@@ -114,10 +114,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None, Backspace, Tab, Return, Escape, Space, UpArrow, DownArrow, RightArrow, LeftArrow,
-        LeftShift, RightShift, LeftControl, RightControl, LeftAlt, RightAlt, Mouse0, Mouse1,
-        Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z
+        LeftShift, X
     }
 
     public static class Input
@@ -153,8 +150,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => Console.WriteLine(message);
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0) { }
     }
 }

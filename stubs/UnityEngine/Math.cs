@@ -9,19 +9,8 @@ namespace UnityEngine
 
         public Vector2(float x, float y) { this.x = x; this.y = y; }
 
-        public static Vector2 zero => new Vector2(0, 0);
         public static Vector2 one => new Vector2(1, 1);
 
-        public float sqrMagnitude => x * x + y * y;
-        public float magnitude => Mathf.Sqrt(sqrMagnitude);
-        public Vector2 normalized => ((Vector3)this).normalized;
-
-        public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
-        public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-        public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
-        public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-        public static Vector2 operator *(float d, Vector2 a) => a * d;
-        public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
     }
@@ -37,10 +26,8 @@ namespace UnityEngine
         public static Vector3 one => new Vector3(1, 1, 1);
         public static Vector3 up => new Vector3(0, 1, 0);
         public static Vector3 down => new Vector3(0, -1, 0);
-        public static Vector3 left => new Vector3(-1, 0, 0);
         public static Vector3 right => new Vector3(1, 0, 0);
         public static Vector3 forward => new Vector3(0, 0, 1);
-        public static Vector3 back => new Vector3(0, 0, -1);
 
         public float sqrMagnitude => x * x + y * y + z * z;
         public float magnitude => Mathf.Sqrt(sqrMagnitude);
@@ -60,7 +47,6 @@ namespace UnityEngine
         public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
 
         public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
         {
@@ -69,18 +55,8 @@ namespace UnityEngine
             return m <= maxDistanceDelta || m == 0 ? target : current + d / m * maxDistanceDelta;
         }
 
-        /// <summary>
-        /// Unsigned angle in degrees.
-        /// </summary>
-        public static float Angle(Vector3 from, Vector3 to)
-        {
-            float d = Mathf.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-            return d < 1e-15f ? 0 : Mathf.Acos(Mathf.Clamp(Dot(from, to) / d, -1, 1)) * Mathf.Rad2Deg;
-        }
-
         public override bool Equals(object o) => o is Vector3 v && x == v.x && y == v.y && z == v.z;
         public override int GetHashCode() => HashCode.Combine(x, y, z);
-        public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
     }
 
     public struct Quaternion
@@ -118,7 +94,6 @@ namespace UnityEngine
         /// Degrees, applied z first, then x, then y.
         /// </summary>
         public static Quaternion Euler(float x, float y, float z) => AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
-        public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
 
         public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
 
@@ -158,8 +133,6 @@ namespace UnityEngine
             return d > 0.999999f ? 0 : Mathf.Acos(d) * 2 * Mathf.Rad2Deg;
         }
 
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
-
         public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
         {
             float d = Dot(a, b);
@@ -194,8 +167,6 @@ namespace UnityEngine
         public Color(float r, float g, float b, float a = 1) { this.r = r; this.g = g; this.b = b; this.a = a; }
 
         public static Color white => new Color(1, 1, 1);
-        public static Color black => new Color(0, 0, 0);
-        public static Color clear => new Color(0, 0, 0, 0);
         public static Color red => new Color(1, 0, 0);
         public static Color green => new Color(0, 1, 0);
         public static Color blue => new Color(0, 0, 1);
@@ -230,37 +201,23 @@ namespace UnityEngine
         public static float Max(float a, float b) => a > b ? a : b;
         public static int Max(int a, int b) => a > b ? a : b;
         public static float Abs(float f) => Math.Abs(f);
-        public static int Abs(int f) => Math.Abs(f);
         /// <summary>
         /// 1 for zero, as the engine does.
         /// </summary>
         public static float Sign(float f) => f >= 0 ? 1 : -1;
         public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
-        public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
         public static float Clamp01(float v) => Clamp(v, 0, 1);
-        public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
         public static float Acos(float f) => (float)Math.Acos(f);
-        public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
         public static float Floor(float f) => (float)Math.Floor(f);
         public static int CeilToInt(float f) => (int)Math.Ceiling(f);
         public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0, length);
-        public static bool Approximately(float a, float b) => Abs(b - a) < Max(1e-6f * Max(Abs(a), Abs(b)), 1.2e-44f);
-        public static float MoveTowards(float current, float target, float maxDelta) => Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
     }
 
     public static class Random
     {
-        static readonly System.Random rng = new System.Random();
-
-        public static float value => (float)rng.NextDouble();
-        public static float Range(float min, float max) => min + value * (max - min);
-        /// <summary>
-        /// max is exclusive.
-        /// </summary>
-        public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
     }
 }

@@ -36,16 +36,14 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public override bool Equals(object o) => o is Object b && this == b;
         public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
-        public override string ToString() => $"{name} ({GetType().Name})";
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Copy(original, null, false);
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace = false) where T : Object => (T)Copy(original, parent, instantiateInWorldSpace);
+        public static T Instantiate<T>(T original) where T : Object => (T)Copy(original);
 
         /// <summary>
         /// Copies the whole hierarchy of a game object or component: fresh components, then their
         /// serialized fields, with references into the hierarchy pointed at the copies.
         /// </summary>
-        static Object Copy(Object original, Transform parent, bool worldSpace)
+        static Object Copy(Object original)
         {
             if (!(original is GameObject) && !(original is Component))
             {
@@ -62,10 +60,6 @@ namespace UnityEngine
                 }
             }
             root.name = source.name + "(Clone)";
-            if (parent != null)
-            {
-                root.transform.Attach(parent, worldSpace);
-            }
             EngineLoop.Wake(root);
             return map[original];
         }
@@ -176,7 +170,6 @@ namespace UnityEngine
         public int layer;
 
         public Transform transform { get; private set; }
-        public GameObject gameObject => this;
         public bool activeSelf => active;
         public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
@@ -266,7 +259,6 @@ namespace UnityEngine
         public override string name { get => gameObject.name; set => gameObject.name = value; }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
     }
 
     public class Behaviour : Component
@@ -297,7 +289,7 @@ namespace UnityEngine
         }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         public Vector3 localPosition;
         public Quaternion localRotation = Quaternion.identity;
@@ -305,10 +297,7 @@ namespace UnityEngine
         Transform parentTransform;
         internal List<Transform> children = new List<Transform>();
 
-        public Transform parent { get => parentTransform; set => SetParent(value); }
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
-        public IEnumerator GetEnumerator() => children.GetEnumerator();
+        public Transform parent => parentTransform;
 
         public Vector3 position
         {
@@ -323,9 +312,6 @@ namespace UnityEngine
         }
 
         public Vector3 lossyScale => parent == null ? localScale : Vector3.Scale(parent.lossyScale, localScale);
-        public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
 
         public Vector3 TransformPoint(Vector3 p)
         {

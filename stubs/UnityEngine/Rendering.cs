@@ -48,7 +48,6 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => values[name] = value;
         public float GetFloat(string name) => values.TryGetValue(name, out object v) ? (float)v : 0f;
         public void SetTexture(string name, Texture value) => values[name] = value;
-        public Texture GetTexture(string name) => values.TryGetValue(name, out object v) ? (Texture)v : null;
         public void Clear() => values.Clear();
 
         internal void CopyFrom(MaterialPropertyBlock other)
@@ -63,7 +62,6 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public bool enabled = true;
         public Material material;
         readonly MaterialPropertyBlock block = new MaterialPropertyBlock();
 
@@ -91,13 +89,11 @@ namespace UnityEngine
         public readonly float normalizedTime;
 
         internal AnimatorStateInfo(string state, float normalizedTime) { this.state = state; this.normalizedTime = normalizedTime; }
-
-        public bool IsName(string name) => name == state;
     }
 
     /// <summary>
     /// Keeps the state last played on each layer and its time, and the parameters; triggers stay
-    /// set until ResetTrigger, since there is no state machine to use them.
+    /// set, since there is no state machine to use them.
     /// </summary>
     public class Animator : Behaviour
     {
@@ -121,7 +117,6 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => bools[name] = value;
         public bool GetBool(string name) => bools.GetValueOrDefault(name);
         public void SetTrigger(string name) => bools[name] = true;
-        public void ResetTrigger(string name) => bools[name] = false;
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo(GetCurrentState(layerIndex), times.GetValueOrDefault(layerIndex));
         public bool IsInTransition(int layerIndex) => false;

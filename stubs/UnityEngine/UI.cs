@@ -8,7 +8,6 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
-        public Sprite sprite;
         [SerializeField]
         float fill = 1f;
 

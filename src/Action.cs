@@ -10,6 +10,10 @@ public class Action : IParryable
 {
     public ActionUnit caster;
     public LoseScreen.TextInfo killMethodInfo;
+    /// <summary>
+    /// The action that took over when this one last ended, or null.
+    /// </summary>
+    public Action next;
 
     private readonly float angle;
     private float cooldown;
@@ -197,12 +201,18 @@ public class Action : IParryable
         }
     }
 
-    internal void End()
+    public bool HasComponent(System.Predicate<ActionComponent> match)
+    {
+        return components.Exists(match);
+    }
+
+    internal void End(Action next = null)
     {
         if (caster.CurrentAction != this)
         {
             return;
         }
+        this.next = next;
         caster.CurrentAction = null;
         inStage = false;
         serial++;

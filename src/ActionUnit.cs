@@ -216,7 +216,7 @@ public abstract class ActionUnit : Unit
     /// </summary>
     internal void StartAction(Action action)
     {
-        EndAction();
+        EndAction(action);
         if (walking == true)
         {
             animations.SwitchTo("Idle", false);
@@ -229,12 +229,12 @@ public abstract class ActionUnit : Unit
         action.Begin(pivotManagerRotation * Vector3.forward);
     }
 
-    private void EndAction()
+    private void EndAction(Action next = null)
     {
         Queue(null);
         if (CurrentAction != null)
         {
-            CurrentAction.End();
+            CurrentAction.End(next);
         }
     }
 }

@@ -42,15 +42,16 @@ public abstract class AttackComponent : ActionComponent
     }
 
     /// <summary>
-    /// Shows a fresh splat from the pool at the placement, on the ground, sized to the area.
+    /// Shows a fresh splat from the pool as the chain's, at the placement, on the ground, sized to
+    /// the area.
     /// </summary>
     protected void ShowSplat()
     {
         EndSplat();
-        splat = pool.Give();
-        splat.Place(placement, p => new Vector3(p.x, 0f, p.z), 1f);
+        root.splat = pool.Give();
+        root.splat.Place(placement, p => new Vector3(p.x, 0f, p.z), 1f);
         Vector2 size = area.GetSplatSize();
-        splat.SetSize(size.x, size.y);
+        root.splat.SetSize(size.x, size.y);
     }
 
     /// <summary>
@@ -73,14 +74,22 @@ public abstract class AttackComponent : ActionComponent
         }
     }
 
+    /// <summary>
+    /// A chain that the action taking over goes on with, as a held attack turning into the charged
+    /// one, keeps its splat.
+    /// </summary>
     public override void OnActionEnd(Action action)
     {
-        EndSplat();
+        if (action.next == null || !action.next.HasComponent(c => c is AttackComponent a && a.root == root))
+        {
+            EndSplat();
+        }
     }
 }
 
 /// <summary>
-/// Shows the splat (unless the indicator is hidden) and fills it as its stage runs.
+/// Shows the splat (unless the indicator is hidden until the chain executes) and fills it as its
+/// stage runs.
 /// </summary>
 public class SearchChannelComponent : AttackComponent
 {
@@ -235,7 +244,8 @@ public class SearchExecuteComponent : AttackComponent
 
     public override void OnStageStart(Action action)
     {
-        if (standalone)
+        // A chain with its indicator hidden shows its splat once its execute stage starts.
+        if (standalone || Splat == null)
         {
             ShowSplat();
         }

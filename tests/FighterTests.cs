@@ -150,6 +150,12 @@ public class FighterTests
         Hit(f.SecondaryChargedCombo, 1, 1);
         Hit(f.SecondaryAction, 0, 1);
         Hit(f.PrimaryCombo, 1, 1);
+        // Near the open edge the back-step would start a fall: she stands her ground instead.
+        f.transform.position = new Vector3(-13.9f, 0, 0);
+        pad.aimDirection = Vector3.right;
+        Hold("p", .01f);
+        Hold("", 1);
+        Assert.Equal(-13.9f, f.transform.position.x, 3);
     }
 
     [Fact]

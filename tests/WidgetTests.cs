@@ -118,6 +118,51 @@ public class WidgetTests
     }
 
     [Fact]
+    public void HiddenChainsShowFromTheExecuteAndHeldSplatsCarryIntoTheCharge()
+    {
+        // Apple's knockup hides its warning in the channel; its own splat shows from the execute,
+        // five phases on, fills, then fades and recycles.
+        Kit.Fresh();
+        ActionUnit apple = Scene.Spawn("Apple", Unit.Team.Player, Vector3.zero);
+        Pad pad = Kit.Drive(apple);
+        pad.primary = true;
+        SimpleFilledAttackSplat knockup = null;
+        while (knockup == null && Time.time < 3f)
+        {
+            Kit.Run(1f / 60f);
+            knockup = Object.FindObjectsOfType<SimpleFilledAttackSplat>().SingleOrDefault(s => s.name.StartsWith("AppleKnockupSplat"));
+        }
+        Assert.Same(apple.PrimaryChargedAction, apple.CurrentAction);
+        Assert.Same(((Sprite[])Scene.Get(knockup, "phaseSprites"))[5], knockup.GetComponent<SpriteRenderer>().sprite);
+        float fill = Block(knockup, "_FillAmount");
+        Kit.Run(0.05f);
+        Assert.True(Block(knockup, "_FillAmount") > fill);
+        Kit.Run(1f);
+        Assert.False(knockup.gameObject.activeSelf);
+
+        // Peach's held splat stays whole through her charged attack, which fills it.
+        Kit.Fresh();
+        ActionUnit peach = Scene.Spawn("Peach", Unit.Team.Player, Vector3.zero);
+        pad = Kit.Drive(peach);
+        pad.primary = true;
+        Kit.Run(0.05f);
+        SimpleFilledAttackSplat held = Shown<SimpleFilledAttackSplat>("RectangularAttackSplatFull");
+        while (peach.CurrentAction != peach.PrimaryChargedAction && Time.time < 3f)
+        {
+            Kit.Run(1f / 60f);
+        }
+        fill = Block(held, "_FillAmount");
+        while (peach.CurrentAction == peach.PrimaryChargedAction)
+        {
+            Assert.Equal(1f, held.GetComponent<SpriteRenderer>().color.a);
+            Kit.Run(1f / 60f);
+        }
+        Assert.True(Block(held, "_FillAmount") > fill);
+        Kit.Run(1f);
+        Assert.False(held.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void StrawberryHoldFlashesHerSplatUntilReleased()
     {
         Kit.Fresh();

@@ -11,7 +11,7 @@ using Object = UnityEngine.Object;
 /// </summary>
 public static class Program
 {
-    static readonly string[] actionFields = { "PrimaryAction", "PrimaryCombo", "SecondaryAction", "SecondaryCombo", "PrimaryChargedAction", "SecondaryChargedCombo" };
+    static string[] actionFields = { "PrimaryAction", "PrimaryCombo", "SecondaryAction", "SecondaryCombo", "PrimaryChargedAction", "SecondaryChargedCombo" };
 
     class Fighter
     {
@@ -23,7 +23,7 @@ public static class Program
         public DelegateBasedBuff hitLog;
     }
 
-    static readonly Dictionary<ActionUnit, Fighter> fighters = new Dictionary<ActionUnit, Fighter>();
+    static Dictionary<ActionUnit, Fighter> fighters = new Dictionary<ActionUnit, Fighter>();
 
     public static int Main(string[] args)
     {

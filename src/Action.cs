@@ -15,15 +15,15 @@ public class Action : IParryable
     /// </summary>
     public Action next;
 
-    private readonly float angle;
+    private float angle;
     private float cooldown;
     private float readyTime;
-    private readonly List<ActionStageNode> nodes = new List<ActionStageNode>();
+    private List<ActionStageNode> nodes = new List<ActionStageNode>();
     /// <summary>
     /// For each node (in running order), the index just past the nodes added to it.
     /// </summary>
-    private readonly List<int> ends = new List<int>();
-    private readonly List<ActionComponent> components = new List<ActionComponent>();
+    private List<int> ends = new List<int>();
+    private List<ActionComponent> components = new List<ActionComponent>();
 
     private int index;
     private float time;
@@ -49,7 +49,7 @@ public class Action : IParryable
         Add(root);
     }
 
-    internal bool Ready
+    public bool Ready
     {
         get { return Time.time >= readyTime; }
     }
@@ -58,7 +58,7 @@ public class Action : IParryable
     /// True once a stage made with finishOnExecuteComplete has run: a combo or a new press may cut
     /// the rest.
     /// </summary>
-    internal bool Cuttable { get; private set; }
+    public bool Cuttable { get; private set; }
 
     private ActionStage Stage
     {
@@ -88,12 +88,12 @@ public class Action : IParryable
         ends[i] = nodes.Count;
     }
 
-    internal void ResetCooldown()
+    public void ResetCooldown()
     {
         readyTime = 0f;
     }
 
-    internal void Begin(Vector3 facing)
+    public void Begin(Vector3 facing)
     {
         caster.CurrentAction = this;
         facing = Quaternion.Euler(0, angle, 0) * facing;
@@ -156,7 +156,7 @@ public class Action : IParryable
     /// One frame of the running stage. A Hold stage ends on release; held through its whole length
     /// in PrimaryAction it turns the action into PrimaryChargedAction.
     /// </summary>
-    internal void Tick(bool held)
+    public void Tick(bool held)
     {
         ActionStage stage = Stage;
         float duration = stage.duration / caster.ActionHaste;
@@ -206,7 +206,7 @@ public class Action : IParryable
         return components.Exists(match);
     }
 
-    internal void End(Action next = null)
+    public void End(Action next = null)
     {
         if (caster.CurrentAction != this)
         {
@@ -233,10 +233,10 @@ public class ActionStage
         Execute
     }
 
-    internal readonly Type type;
-    internal readonly float duration;
-    internal readonly bool finishOnExecuteComplete;
-    internal readonly ActionComponent[] components;
+    public Type type;
+    public float duration;
+    public bool finishOnExecuteComplete;
+    public ActionComponent[] components;
 
     public ActionStage(Type type, float duration, params ActionComponent[] components) : this(type, duration, false, components) { }
 
@@ -265,9 +265,9 @@ public class ActionStage
 /// </summary>
 public class ActionStageNode
 {
-    internal readonly System.Func<bool> condition;
-    internal readonly ActionStage stage;
-    internal readonly List<ActionStageNode> children = new List<ActionStageNode>();
+    public System.Func<bool> condition;
+    public ActionStage stage;
+    public List<ActionStageNode> children = new List<ActionStageNode>();
 
     public ActionStageNode(System.Func<bool> condition, ActionStage stage)
     {

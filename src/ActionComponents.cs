@@ -14,8 +14,8 @@ public class MoveComponent : ActionComponent, IDecayToMoveComp
     public float speed;
     public float time;
 
-    private readonly float delay;
-    private readonly bool damagableInterruptable;
+    private float delay;
+    private bool damagableInterruptable;
     private bool active;
     private float moved;
     private int damageCount;
@@ -77,8 +77,8 @@ public class MoveComponent : ActionComponent, IDecayToMoveComp
 /// </summary>
 public class ConditionalComponent : ActionComponent, IDecayToMoveComp
 {
-    private readonly ActionComponent a, b;
-    private readonly System.Func<ActionUnit, bool> condition;
+    private ActionComponent a, b;
+    private System.Func<ActionUnit, bool> condition;
     private ActionComponent active;
 
     public ConditionalComponent(ActionUnit caster, ActionComponent a, ActionComponent b, System.Func<ActionUnit, bool> condition)
@@ -133,7 +133,7 @@ public class ConditionalComponent : ActionComponent, IDecayToMoveComp
 /// </summary>
 public abstract class DelayedComponent : ActionComponent
 {
-    private readonly float delay;
+    private float delay;
     private bool done;
 
     protected DelayedComponent(float delay)
@@ -161,8 +161,8 @@ public abstract class DelayedComponent : ActionComponent
 
 public class AnimationTriggerComponent : DelayedComponent
 {
-    private readonly string name;
-    private readonly bool layer;
+    private string name;
+    private bool layer;
 
     public AnimationTriggerComponent(ActionUnit caster, string name, bool layer = true, float delay = 0) : base(delay)
     {
@@ -178,7 +178,7 @@ public class AnimationTriggerComponent : DelayedComponent
 
 public class ScreenShakeComponent : DelayedComponent
 {
-    private readonly Vector3 force;
+    private Vector3 force;
 
     public ScreenShakeComponent(Vector3 force, float delay = 0) : base(delay)
     {
@@ -196,7 +196,7 @@ public class ScreenShakeComponent : DelayedComponent
 /// </summary>
 public class TeleportComponent : DelayedComponent
 {
-    private readonly float distance;
+    private float distance;
 
     public TeleportComponent(ActionUnit caster, float distance, float time) : base(time)
     {
@@ -252,7 +252,7 @@ public class DisablePivotsComponent : DelayedComponent
 /// </summary>
 public class AddInvulnerabilityComponent : ActionComponent
 {
-    private readonly float time;
+    private float time;
 
     public AddInvulnerabilityComponent(ActionUnit caster, float time)
     {
@@ -271,7 +271,7 @@ public class AddInvulnerabilityComponent : ActionComponent
 /// </summary>
 public class TemporaryBuffComponent : ActionComponent
 {
-    private readonly Buff buff;
+    private Buff buff;
 
     public TemporaryBuffComponent(ActionUnit caster, Buff buff)
     {
@@ -340,7 +340,7 @@ public class DisableFallingComponent : ActionComponent
 /// </summary>
 public class JumpComponent : DisableFallingComponent
 {
-    private readonly float height;
+    private float height;
 
     public JumpComponent(ActionUnit caster, float height) : base(caster)
     {
@@ -379,8 +379,8 @@ public class TriggerComponent : ActionComponent
         Finish
     }
 
-    private readonly Type type;
-    private readonly ITrigger trigger;
+    private Type type;
+    private ITrigger trigger;
 
     public TriggerComponent(Type type, ITrigger trigger)
     {
@@ -407,7 +407,7 @@ public class TriggerComponent : ActionComponent
 
 public class DelegateTrigger : ITrigger
 {
-    private readonly System.Action callback;
+    private System.Action callback;
 
     public DelegateTrigger(System.Action callback)
     {
@@ -426,8 +426,8 @@ public class DelegateTrigger : ITrigger
 /// </summary>
 public class AdvanceStageTrigger : ITrigger
 {
-    private readonly ActionUnit caster;
-    private readonly int count;
+    private ActionUnit caster;
+    private int count;
 
     public AdvanceStageTrigger(ActionUnit caster, bool finishStage, int count = 1)
     {

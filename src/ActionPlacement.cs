@@ -17,11 +17,11 @@ public class ActionPlacement
 {
     public ActionUnit caster;
 
-    private readonly float offset;
-    private readonly IDecayToMoveComp[] moves;
-    private readonly float angle;
-    private readonly bool sumMoves;
-    private readonly float moveCalc;
+    private float offset;
+    private IDecayToMoveComp[] moves;
+    private float angle;
+    private bool sumMoves;
+    private float moveCalc;
 
     public ActionPlacement(float offset, IDecayToMoveComp move, float angle = 0, bool sumMoves = false)
         : this(offset, new IDecayToMoveComp[] { move }, angle, sumMoves)

@@ -22,12 +22,12 @@ public abstract class ActionUnit : Unit
     protected InputSource defaultInput;
 
     public float ActionHaste { get; private set; } = 1f;
-    public Action CurrentAction { get; internal set; }
+    public Action CurrentAction { get; set; }
 
     /// <summary>
     /// Counts the hits that got through, so a move can stop when its caster is hit.
     /// </summary>
-    internal int damageCount;
+    public int damageCount;
 
     private Action queuedCombo;
     private bool primaryHeld, secondaryHeld;
@@ -173,7 +173,7 @@ public abstract class ActionUnit : Unit
         }
     }
 
-    internal bool StartQueuedCombo()
+    public bool StartQueuedCombo()
     {
         if (queuedCombo == null)
         {
@@ -214,7 +214,7 @@ public abstract class ActionUnit : Unit
     /// <summary>
     /// Ends the running action and starts this one toward this frame's aim (or the current facing).
     /// </summary>
-    internal void StartAction(Action action)
+    public void StartAction(Action action)
     {
         EndAction(action);
         if (walking == true)

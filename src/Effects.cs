@@ -105,7 +105,7 @@ public class PersistentMagnetEffect : ActionEffect
         target.transform.position += gap * Mathf.Min(1f, strength * Time.deltaTime);
     }
 
-    internal static Vector3 Flat(Vector3 v)
+    public static Vector3 Flat(Vector3 v)
     {
         return new Vector3(v.x, 0f, v.z);
     }
@@ -113,7 +113,7 @@ public class PersistentMagnetEffect : ActionEffect
     /// <summary>
     /// The transform's rotation; a unit's root does not turn, so for a unit, its pivots' facing.
     /// </summary>
-    internal static Quaternion Frame(Transform t)
+    public static Quaternion Frame(Transform t)
     {
         Unit unit = t.GetComponent<Unit>();
         return unit != null && unit.pivotManager != null ? unit.pivotManager.GetRotation() : t.rotation;

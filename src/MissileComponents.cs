@@ -27,7 +27,7 @@ public class EffectBasedMissileComponent : MissileComponent
         }
     }
 
-    internal void Persist(Missile missile)
+    public void Persist(Missile missile)
     {
         EffectSource source = missile.Source(this);
         foreach (Unit u in missile.HitUnits)

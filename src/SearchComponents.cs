@@ -344,7 +344,7 @@ public class TargetTracker
     bool reHit;
     HashSet<(object, Unit)> hits = new HashSet<(object, Unit)>();
     Dictionary<Unit, object> stageHitters = new Dictionary<Unit, object>();
-    internal List<Unit> addedTargets = new List<Unit>();
+    public List<Unit> addedTargets = new List<Unit>();
 
     public TargetTracker(bool multipleHit = false, bool reHit = false)
     {
@@ -369,14 +369,14 @@ public class TargetTracker
         return hits.Contains((component, target));
     }
 
-    internal void Reset()
+    public void Reset()
     {
         hits.Clear();
         stageHitters.Clear();
         addedTargets.Clear();
     }
 
-    internal void OnStageStart(object component)
+    public void OnStageStart(object component)
     {
         stageHitters.Clear();
         if (reHit)
@@ -385,7 +385,7 @@ public class TargetTracker
         }
     }
 
-    internal bool TryHit(object component, Unit target)
+    public bool TryHit(object component, Unit target)
     {
         if (HasTarget(component, target))
         {

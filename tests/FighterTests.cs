@@ -13,7 +13,7 @@ public class FighterTests
     /// <summary>
     /// Per action run: the dummy's health lost and pushes taken (velocity jumps) until the next action starts.
     /// </summary>
-    readonly Dictionary<Action, (int, int)> seen = new Dictionary<Action, (int, int)>();
+    Dictionary<Action, (int, int)> seen = new Dictionary<Action, (int, int)>();
 
     void Spawn(string name)
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 public class WidgetTests
 {
-    static readonly string[] fields = { "PrimaryAction", "SecondaryAction", "PrimaryCombo", "SecondaryCombo", "PrimaryChargedAction", "SecondaryChargedCombo" };
+    static string[] fields = { "PrimaryAction", "SecondaryAction", "PrimaryCombo", "SecondaryCombo", "PrimaryChargedAction", "SecondaryChargedCombo" };
 
     static Action[] Actions(ActionUnit u)
     {

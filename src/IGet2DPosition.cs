@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface IGet2DPosition
+{
+    Vector3 Get2DPosition();
+}

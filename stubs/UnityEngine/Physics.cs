@@ -7,8 +7,6 @@ namespace UnityEngine
 {
     public abstract class Collider : Component
     {
-        public bool enabled = true;
-
         /// <summary>
         /// The point of the collider nearest to p (p itself when inside).
         /// </summary>
@@ -18,11 +16,10 @@ namespace UnityEngine
     public class SphereCollider : Collider
     {
         public float radius = 0.5f;
-        public Vector3 center;
 
         public override Vector3 ClosestPoint(Vector3 p)
         {
-            Vector3 s = transform.lossyScale, c = transform.TransformPoint(center), d = p - c;
+            Vector3 s = transform.lossyScale, c = transform.position, d = p - c;
             float r = radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z)));
             return d.magnitude <= r ? p : c + d * (r / d.magnitude);
         }
@@ -54,7 +51,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point, normal;
-        public float distance;
         public Collider collider;
 
         public Transform transform => collider ? collider.transform : null;
@@ -64,7 +60,7 @@ namespace UnityEngine
     {
         public const int DefaultRaycastLayers = -5, AllLayers = -1;
 
-        static IEnumerable<Collider> Colliders(int layerMask) => EngineLoop.Live<Collider>(g => ((1 << g.layer) & layerMask) != 0).Where(c => c.enabled);
+        static IEnumerable<Collider> Colliders(int layerMask) => EngineLoop.Live<Collider>(g => ((1 << g.layer) & layerMask) != 0);
 
         public static bool SphereCast(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => SphereCast(ray.origin, radius, ray.direction, out _, maxDistance, layerMask);
 
@@ -78,8 +74,8 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Every hit, nearest first; colliders overlapped at the origin come first at distance 0,
-        /// point zero and normal against the direction, as the engine reports them.
+        /// Every hit, nearest first; colliders overlapped at the origin come first, with point zero
+        /// and normal against the direction, as the engine reports them.
         /// </summary>
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => Cast(origin, radius, direction, maxDistance, layerMask, true);
 
@@ -94,22 +90,22 @@ namespace UnityEngine
         static RaycastHit[] Cast(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask, bool startOverlaps)
         {
             Vector3 dir = direction.normalized;
-            List<RaycastHit> hits = new List<RaycastHit>();
+            List<(float, RaycastHit)> hits = new List<(float, RaycastHit)>();
             foreach (Collider c in Colliders(layerMask))
             {
                 if (Gap(c, origin, radius) <= 0)
                 {
                     if (startOverlaps)
                     {
-                        hits.Add(new RaycastHit { normal = -dir, collider = c });
+                        hits.Add((0, new RaycastHit { normal = -dir, collider = c }));
                     }
                 }
-                else if (Sweep(c, origin, radius, dir, maxDistance, out RaycastHit hit))
+                else if (Sweep(c, origin, radius, dir, maxDistance, out RaycastHit hit, out float t))
                 {
-                    hits.Add(hit);
+                    hits.Add((t, hit));
                 }
             }
-            return hits.OrderBy(h => h.distance).ToArray();
+            return hits.OrderBy(h => h.Item1).Select(h => h.Item2).ToArray();
         }
 
         static float Gap(Collider c, Vector3 p, float radius) => Vector3.Distance(c.ClosestPoint(p), p) - radius;
@@ -118,10 +114,11 @@ namespace UnityEngine
         /// Sphere tracing: the gap to a convex collider shrinks by at most the distance moved, so
         /// stepping by the gap never passes the first touch.
         /// </summary>
-        static bool Sweep(Collider c, Vector3 origin, float radius, Vector3 dir, float max, out RaycastHit hit)
+        static bool Sweep(Collider c, Vector3 origin, float radius, Vector3 dir, float max, out RaycastHit hit, out float t)
         {
             hit = default;
-            float t = 0, gap = Gap(c, origin, radius);
+            t = 0;
+            float gap = Gap(c, origin, radius);
             for (int i = 0; i < 200 && gap > 1e-5f; i++)
             {
                 t += gap;
@@ -141,7 +138,7 @@ namespace UnityEngine
                 p -= dir * 1e-3f;
                 n = p - c.ClosestPoint(p);
             }
-            hit = new RaycastHit { point = q, normal = n / n.magnitude, distance = t, collider = c };
+            hit = new RaycastHit { point = q, normal = n / n.magnitude, collider = c };
             return true;
         }
     }

@@ -6,19 +6,16 @@ namespace UnityEngine
 {
     public struct Rect
     {
-        public float x, y, width, height;
-
-        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
+        public Rect(float x, float y, float width, float height) { }
     }
 
     public class Texture : Object
     {
-        public int width, height;
     }
 
     public class Texture2D : Texture
     {
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public Texture2D(int width, int height) { }
     }
 
     public class Sprite : Object
@@ -36,9 +33,7 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        public Shader shader;
-
-        public Material(Shader shader) { this.shader = shader; }
+        public Material(Shader shader) { }
     }
 
     public class MaterialPropertyBlock
@@ -81,14 +76,12 @@ namespace UnityEngine
 
     public struct AnimatorStateInfo
     {
-        readonly string state;
-
         /// <summary>
-        /// Every state lasts 1 s at speed 1: seconds since the last Play times the speed.
+        /// Every state lasts 1 s: seconds since the last Play.
         /// </summary>
         public readonly float normalizedTime;
 
-        internal AnimatorStateInfo(string state, float normalizedTime) { this.state = state; this.normalizedTime = normalizedTime; }
+        internal AnimatorStateInfo(float normalizedTime) { this.normalizedTime = normalizedTime; }
     }
 
     /// <summary>
@@ -97,7 +90,6 @@ namespace UnityEngine
     /// </summary>
     public class Animator : Behaviour
     {
-        public float speed = 1f;
         readonly Dictionary<int, string> states = new Dictionary<int, string>();
         readonly Dictionary<int, float> times = new Dictionary<int, float>();
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
@@ -118,7 +110,7 @@ namespace UnityEngine
         public bool GetBool(string name) => bools.GetValueOrDefault(name);
         public void SetTrigger(string name) => bools[name] = true;
 
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo(GetCurrentState(layerIndex), times.GetValueOrDefault(layerIndex));
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo(times.GetValueOrDefault(layerIndex));
         public bool IsInTransition(int layerIndex) => false;
 
         /// <summary>
@@ -130,7 +122,7 @@ namespace UnityEngine
         {
             foreach (int layer in times.Keys.ToList())
             {
-                times[layer] += deltaTime * speed;
+                times[layer] += deltaTime;
             }
         }
     }

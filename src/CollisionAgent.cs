@@ -207,7 +207,7 @@ public class CollisionAgent
                 else 
                 {
                     // Assumes every wall-layer collider is a BoxCollider; others throw here.
-                    BoxCollider BC = (BoxCollider)hit.collider;
+                    Bounds BC = ((BoxCollider)hit.collider).bounds;
 
                     //horizontal walls
                     if (lastWallPos.x <= BC.center.x + BC.size.x / 2 + rad && lastWallPos.x >= BC.center.x - BC.size.x / 2 - rad)
@@ -222,7 +222,7 @@ public class CollisionAgent
                     else
                     {
                         BothAxisDisplacement(hit, rad, true, out dis);
-                        dir = (transform.position + Vector3.up * .5f) - dis - lastWallPos;
+                        dir = transform.position - dis - lastWallPos;
                         if (Physics.SphereCast(new Ray(WallCastPos(), dir.normalized), rad, dir.magnitude, LayerLibrary.wallLayer))
                         {
                             BothAxisDisplacement(hit, rad, false, out dis);

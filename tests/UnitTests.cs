@@ -137,6 +137,20 @@ public class UnitTests
         // 20 decaying by 40/s covers 20² / 80 = 5.
         Assert.InRange(pushed.transform.position.x, -3.3f, -2.7f);
         Assert.InRange(walled.transform.position.z, 9.4f, 9.5f);
+
+        // A pillar and a block placed away from the origin, 1.1 apart: a unit knocked into the
+        // pillar's corner slides along the block instead of sinking into it.
+        Kit.Fresh();
+        foreach ((float z, float length) in new[] { (0f, 2f), (-3.1f, 4f) })
+        {
+            BoxCollider box = new GameObject("Wall") { layer = 9 }.AddComponent<BoxCollider>();
+            box.transform.position = new Vector3(2, 0, z);
+            box.size = new Vector3(length, 8, 2);
+        }
+        ActionUnit cornered = Foe(-0.5f, -1.1f);
+        cornered.Damage(0, null, null, null, new Vector3(55, 0, -15));
+        Kit.Run(0.05f);
+        Assert.InRange(cornered.transform.position.z, -1.61f, -1.59f);
     }
 
     [Fact]

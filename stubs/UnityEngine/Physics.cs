@@ -33,12 +33,22 @@ namespace UnityEngine
         public Vector3 center;
         public Vector3 size = Vector3.one;
 
+        /// <summary>
+        /// The box in world space.
+        /// </summary>
+        public Bounds bounds => new Bounds { center = transform.position + center, size = Vector3.Scale(size, transform.lossyScale) };
+
         public override Vector3 ClosestPoint(Vector3 p)
         {
             Vector3 c = transform.position + center, e = Vector3.Scale(size, transform.lossyScale) / 2;
             float Axis(float v, float m, float x) => Mathf.Clamp(v, m - Mathf.Abs(x), m + Mathf.Abs(x));
             return new Vector3(Axis(p.x, c.x, e.x), Axis(p.y, c.y, e.y), Axis(p.z, c.z, e.z));
         }
+    }
+
+    public struct Bounds
+    {
+        public Vector3 center, size;
     }
 
     public struct Ray

@@ -23,6 +23,14 @@ public class DebugSquare : MonoBehaviour
         instances[ID] = this;
     }
 
+    public void OnDestroy()
+    {
+        if (instances.TryGetValue(ID, out DebugSquare square) && square == this)
+        {
+            instances.Remove(ID);
+        }
+    }
+
     /// <summary>
     /// Unknown IDs are ignored so callers need not check that a square exists.
     /// </summary>

@@ -228,6 +228,8 @@ public class WidgetTests
         Assert.Equal(Color.green, image.color);
         DebugSquare.UpdateValue("hit", false);
         Assert.Equal(Color.red, image.color);
+        Object.Destroy(image.gameObject);
+        DebugSquare.UpdateValue("hit", true);
 
         ActionUnit apple = Scene.Spawn("Apple", Unit.Team.Player, Vector3.zero);
         ActionText text = apple.GetComponent<ActionText>();

@@ -141,7 +141,8 @@ namespace UnityEngine
 
         /// <summary>
         /// Takes effect at once (the engine waits for the end of the frame): the object leaves the
-        /// scene with its children and compares equal to null from then on.
+        /// scene with its children, its awoken behaviours get OnDestroy, and it compares equal to
+        /// null from then on.
         /// </summary>
         public static void Destroy(Object obj)
         {
@@ -239,6 +240,7 @@ namespace UnityEngine
             EngineLoop.objects.Remove(this);
             if (destroy)
             {
+                components.OfType<MonoBehaviour>().Where(m => m.awoken).ToList().ForEach(m => m.Send("OnDestroy"));
                 destroyed = true;
                 components.ForEach(c => c.destroyed = true);
             }

@@ -3,7 +3,13 @@ namespace UnityEngine.UI
 {
     public class Graphic : Behaviour
     {
-        public Color color = Color.white;
+        [SerializeField]
+        Color tint = Color.white;
+
+        /// <summary>
+        /// Setting it throws once the widget is destroyed, as the engine does.
+        /// </summary>
+        public Color color { get => tint; set => tint = destroyed ? throw new System.InvalidOperationException(gameObject.name + " has been destroyed") : value; }
     }
 
     public class Image : Graphic

@@ -326,7 +326,7 @@ public class Peach : ActionUnit {
 		} else if (CurrentAction == SecondaryCombo) {
 			return AIPrimaryChargedRange;
 		} else if (CurrentAction == SecondaryChargedCombo) {
-			return primaryLength;
+			return primaryOffsetDist + primaryLength + 0.5f;
 		}
 		// A very large value for actions not covered here.
 		return 10000; // Unlisted action

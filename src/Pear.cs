@@ -70,7 +70,7 @@ public class Pear : ActionUnit {
 
 	#endregion /* PROPERTIES */
 
-	private MoveComponent primaryMoveComponent;
+	private MoveComponent primaryMoveComponent, jumpAction;
 
 	protected override void OnFirstTimeLoadForPlay () {
 		base.OnFirstTimeLoadForPlay();
@@ -199,7 +199,7 @@ public class Pear : ActionUnit {
 			jump forward and slam, damaging and knocking back nearby enemies
 		*/
 			//First, jumps towards your position slightly.
-			MoveComponent jumpAction = new MoveComponent(this, secondaryComboJumpDistance / secondaryComboJumpTime, secondaryComboJumpTime);
+			jumpAction = new MoveComponent(this, secondaryComboJumpDistance / secondaryComboJumpTime, secondaryComboJumpTime);
 
 			// Inner circle is half the radius, 1.25, for the 2 damage hit; the outer 2.5 circle
 			// gives knockback.
@@ -265,7 +265,7 @@ public class Pear : ActionUnit {
 		if (CurrentAction == PrimaryAction) {
 			return primaryMoveComponent.GetRemainingMove() + primaryOffsetDist + attackLength;
 		} else if (CurrentAction == SecondaryCombo || secondaryCombo) {
-			return primaryMoveComponent.GetRemainingMove() + secondaryComboOffsetDist + secondaryComboRadius;
+			return jumpAction.GetRemainingMove() + secondaryComboOffsetDist + secondaryComboRadius;
 		} else if (CurrentAction == PrimaryChargedAction || CurrentAction == SecondaryChargedCombo) {
 			return primaryChargedOffsetDist + sweepRadius;
 		}

@@ -40,7 +40,8 @@ namespace UnityEngine
 
         public override Vector3 ClosestPoint(Vector3 p)
         {
-            Vector3 c = transform.position + center, e = Vector3.Scale(size, transform.lossyScale) / 2;
+            Bounds b = bounds;
+            Vector3 c = b.center, e = b.size / 2;
             float Axis(float v, float m, float x) => Mathf.Clamp(v, m - Mathf.Abs(x), m + Mathf.Abs(x));
             return new Vector3(Axis(p.x, c.x, e.x), Axis(p.y, c.y, e.y), Axis(p.z, c.z, e.z));
         }

@@ -112,11 +112,11 @@ public class Behavior : InputSource
                 continue;
             }
             float d = Vector3.Distance(position, u.Get2DPosition());
-            if (u is ActionUnit)
+            if (u is ActionUnit fighter)
             {
                 if (enemy == null || d < Vector3.Distance(position, enemy.Get2DPosition()))
                 {
-                    enemy = (ActionUnit)u;
+                    enemy = fighter;
                 }
             }
             else if (potato == null || d < Vector3.Distance(position, potato.Get2DPosition()))

@@ -20,8 +20,8 @@ public static class BlueberryAI
             new ActionStrategy("Meditate", Move.Secondary, mid, 20f) { when = b => !b.Danger(0f) },
             new ActionStrategy("Teleport", Move.PrimaryCombo, near, mid) { travel = mid - near + lunge },
             new ActionStrategy("Potato", Move.SecondaryCombo, 0f, Blueberry.AISecondaryComboRange) { travel = lunge, lead = b => Blueberry.secondaryComboTime },
-            // A hit potato flies 8 units from where it was summoned.
-            new ActionStrategy("Ranged potato", Move.SecondaryCombo, mid, 20f) { travel = lunge, when = b => b.distance < unit.AIRangedPotatoMoveDist() + 8f },
+            // A hit potato flies its launch distance from where it was summoned.
+            new ActionStrategy("Ranged potato", Move.SecondaryCombo, mid, 20f) { travel = lunge, when = b => b.distance < unit.AIRangedPotatoMoveDist() + Potato.launchDistance },
             new ActionStrategy("Shoot potato", Move.Tap, 0f, Blueberry.secondaryComboOffsetDist + lunge) { travel = lunge, wantsPotato = true, when = b => b.potato != null },
             new ActionStrategy("Kick", Move.ChargedCombo, near, mid) { travel = mid, reverse = true }));
     }

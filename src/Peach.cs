@@ -74,7 +74,7 @@ public class Peach : ActionUnit {
 		private static float secondaryComboChannelTime = 0.25f;
 		private static float secondaryComboAttackTime = 0.15f;
 		// Length of attack
-		private static float secondaryComboLength = primaryLength + 3f;
+		public static float secondaryComboLength = primaryLength + 3f;
 		private static float primaryChargedMoveDistance = 3.5f;
 		/// <summary>
 		/// Reach of the charged primary for the AI: 4 + 3.5 = 7.5.

@@ -25,7 +25,7 @@ namespace AI
                 new ActionStrategy("Lunge", Move.Charge, reach, Peach.AIPrimaryChargedRange) { travel = lunge },
                 new ActionStrategy("Shove", Move.Secondary, shove, 2f * shove) { travel = shove, when = b => !b.Danger(lead) },
                 new ActionStrategy("Counter", Move.PrimaryCombo, 0f, shove) { travel = shove, away = true, when = b => b.Danger(lead) },
-                new ActionStrategy("Skewer", Move.SecondaryCombo, reach, Peach.primaryLength + 3f) { travel = Peach.primaryMoveDistance },
+                new ActionStrategy("Skewer", Move.SecondaryCombo, reach, Peach.secondaryComboLength) { travel = Peach.primaryMoveDistance },
                 new ActionStrategy("Sweep", Move.ChargedCombo, 0f, Peach.primaryLength) { travel = lunge }));
         }
     }

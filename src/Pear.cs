@@ -65,7 +65,7 @@ public class Pear : ActionUnit {
 		
 	#region Charged Attack Stuff
 		// radius of sweep circle
-		private static float sweepRadius = 4f;
+		public static float sweepRadius = 4f;
 	#endregion
 
 	#endregion /* PROPERTIES */

@@ -13,9 +13,9 @@ namespace AI
         public static InputSource CreateAI(Pear unit, int type)
         {
             float back = Pear.secondaryMoveDistance;
-            // The missile flies 8 units; both sweeps reach 4.
+            // The missile flies 8 units; both sweeps reach the sweep radius.
             float throwRange = 8f;
-            float sweep = 4f;
+            float sweep = Pear.sweepRadius;
             System.Func<Behavior, float> flight = b => b.distance / Pear.secondaryMissileSpeed;
             return new EasedInputSource(new Behavior(unit,
                 new Evade(),

@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 [RequireComponent(typeof(Missile))]
 public class Potato : Unit {
-	private static float launchDistance = 8;
+	public static float launchDistance = 8;
 	private static float launchSpeed = 30;
 	/// <summary>
 	/// Counted down by frame time in OnUpdate.

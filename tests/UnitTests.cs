@@ -11,16 +11,16 @@ public class UnitTests
     /// </summary>
     class Log : List<string>
     {
-        public bool Rec(int s, ref int d, LoseScreen.TextInfo m, ActionUnit c, IParryable p, Vector3 v, DamageEffect.DamageVisualType t)
+        public bool Rec(int stacks, ref int damage, LoseScreen.TextInfo method, ActionUnit caster, IParryable parryable, Vector3 velocity, DamageEffect.DamageVisualType type)
         {
-            Add((d + " " + t + " " + m?.text).Trim());
+            Add((damage + " " + type + " " + method?.text).Trim());
             return true;
         }
     }
 
-    static bool Cancel(int s, ref int d, LoseScreen.TextInfo m, ActionUnit c, IParryable p, Vector3 v, DamageEffect.DamageVisualType t) => false;
+    static bool Cancel(int stacks, ref int damage, LoseScreen.TextInfo method, ActionUnit caster, IParryable parryable, Vector3 velocity, DamageEffect.DamageVisualType type) => false;
 
-    static bool Pass(int s, ref int d, LoseScreen.TextInfo m, ActionUnit c, IParryable p, Vector3 v, DamageEffect.DamageVisualType t) => true;
+    static bool Pass(int stacks, ref int damage, LoseScreen.TextInfo method, ActionUnit caster, IParryable parryable, Vector3 velocity, DamageEffect.DamageVisualType type) => true;
 
     static Log Record(Unit u)
     {

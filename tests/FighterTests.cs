@@ -7,7 +7,7 @@ using Xunit;
 /// </summary>
 public class FighterTests
 {
-    ActionUnit f, dummy;
+    ActionUnit fighter, dummy;
     Pad pad;
     Action last;
     /// <summary>
@@ -20,9 +20,9 @@ public class FighterTests
         Kit.Fresh();
         seen.Clear();
         last = null;
-        f = Scene.Spawn(name, Unit.Team.Player, new Vector3(0, 0, -5));
+        fighter = Scene.Spawn(name, Unit.Team.Player, new Vector3(0, 0, -5));
         dummy = Scene.Spawn("TemplateUnit", Unit.Team.Enemy, new Vector3(0, 0, -3));
-        pad = Kit.Drive(f);
+        pad = Kit.Drive(fighter);
     }
 
     /// <summary>
@@ -32,9 +32,9 @@ public class FighterTests
     {
         if (reset)
         {
-            f.transform.position = new Vector3(0, 0, -5);
+            fighter.transform.position = new Vector3(0, 0, -5);
         }
-        dummy.transform.position = new Vector3(0, 0, f.transform.position.z + z);
+        dummy.transform.position = new Vector3(0, 0, fighter.transform.position.z + z);
         dummy.Heal(10);
     }
 
@@ -50,9 +50,9 @@ public class FighterTests
     {
         pad.primary = keys.Contains('p');
         pad.secondary = keys.Contains('s');
-        for (float t = 0; t < seconds && (until == null || f.CurrentAction != until); t += 1f / 60f)
+        for (float t = 0; t < seconds && (until == null || fighter.CurrentAction != until); t += 1f / 60f)
         {
-            Action a = f.CurrentAction ?? last;
+            Action a = fighter.CurrentAction ?? last;
             int h = Kit.Health(dummy);
             float v = Push();
             EngineLoop.RunFrame(1f / 60f);
@@ -61,7 +61,7 @@ public class FighterTests
                 var (d, p) = seen.GetValueOrDefault(a);
                 seen[a] = (d + h - Kit.Health(dummy), p + (Push() > v + 1 ? 1 : 0));
             }
-            last = f.CurrentAction ?? a;
+            last = fighter.CurrentAction ?? a;
         }
     }
 
@@ -90,12 +90,12 @@ public class FighterTests
         Combo("p", "ps", 1);
         Dummy(2, true);
         Combo("s", "p");
-        Hit(f.PrimaryAction, 1, 1);
-        Hit(f.SecondaryCombo, 2, 0);
-        Hit(f.PrimaryChargedAction, 1, 0);
-        Hit(f.SecondaryChargedCombo, 0, 1);
-        Hit(f.SecondaryAction, 0, 0);
-        Hit(f.PrimaryCombo, 1, 0);
+        Hit(fighter.PrimaryAction, 1, 1);
+        Hit(fighter.SecondaryCombo, 2, 0);
+        Hit(fighter.PrimaryChargedAction, 1, 0);
+        Hit(fighter.SecondaryChargedCombo, 0, 1);
+        Hit(fighter.SecondaryAction, 0, 0);
+        Hit(fighter.PrimaryCombo, 1, 0);
     }
 
     [Fact]
@@ -108,20 +108,20 @@ public class FighterTests
         Dummy(-1.5f);
         Combo("p", "ps", 1);
         Dummy(5, true);
-        List<BuffPotato> potatoes = ((Blueberry)f).potatoes;
+        List<BuffPotato> potatoes = ((Blueberry)fighter).potatoes;
         Hold("s", .01f);
         Assert.Single(potatoes);
         Combo("", "p");
         Assert.Empty(potatoes);
         Dummy(2, true);
         Combo("p", "s");
-        Hit(f.PrimaryAction, 1, 1);
-        Hit(f.SecondaryCombo, 0, 1);
+        Hit(fighter.PrimaryAction, 1, 1);
+        Hit(fighter.SecondaryCombo, 0, 1);
         // The dash only triggers the flip; neither deals damage.
-        Hit(f.PrimaryChargedAction, 0, 0);
-        Hit(f.SecondaryChargedCombo, 1, 1);
-        Hit(f.SecondaryAction, 0, 0);
-        Hit(f.PrimaryCombo, 1, 1);
+        Hit(fighter.PrimaryChargedAction, 0, 0);
+        Hit(fighter.SecondaryChargedCombo, 1, 1);
+        Hit(fighter.SecondaryAction, 0, 0);
+        Hit(fighter.PrimaryCombo, 1, 1);
     }
 
     [Fact]
@@ -138,24 +138,24 @@ public class FighterTests
         Hold("", .2f);
         // The dummy's hit lands in the combo's ready stage: countered, the swing's 2 damage at once,
         // then the slam.
-        Assert.Same(f.PrimaryCombo, f.CurrentAction);
+        Assert.Same(fighter.PrimaryCombo, fighter.CurrentAction);
         int h = Kit.Health(dummy);
-        f.Damage(1, null, dummy, null, Vector3.zero);
+        fighter.Damage(1, null, dummy, null, Vector3.zero);
         Assert.Equal(2, h - Kit.Health(dummy));
         Hold("", 1);
-        Assert.Equal(10, Kit.Health(f));
-        Hit(f.PrimaryAction, 1, 1);
-        Hit(f.SecondaryCombo, 1, 1);
-        Hit(f.PrimaryChargedAction, 1, 1);
-        Hit(f.SecondaryChargedCombo, 1, 1);
-        Hit(f.SecondaryAction, 0, 1);
-        Hit(f.PrimaryCombo, 1, 1);
+        Assert.Equal(10, Kit.Health(fighter));
+        Hit(fighter.PrimaryAction, 1, 1);
+        Hit(fighter.SecondaryCombo, 1, 1);
+        Hit(fighter.PrimaryChargedAction, 1, 1);
+        Hit(fighter.SecondaryChargedCombo, 1, 1);
+        Hit(fighter.SecondaryAction, 0, 1);
+        Hit(fighter.PrimaryCombo, 1, 1);
         // Near the open edge the back-step would start a fall: she stands her ground instead.
-        f.transform.position = new Vector3(-13.9f, 0, 0);
+        fighter.transform.position = new Vector3(-13.9f, 0, 0);
         pad.aimDirection = Vector3.right;
         Hold("p", .01f);
         Hold("", 1);
-        Assert.Equal(-13.9f, f.transform.position.x, 3);
+        Assert.Equal(-13.9f, fighter.transform.position.x, 3);
     }
 
     [Fact]
@@ -165,29 +165,29 @@ public class FighterTests
         Hold("p", .01f);
         Hold("s", .01f);
         // The slam lands 3.5 past the 4-unit jump.
-        Hold("", 1, f.SecondaryCombo);
+        Hold("", 1, fighter.SecondaryCombo);
         Dummy(7.5f);
         Hold("", 1.5f);
         Dummy(2, true);
         Hold("p", 1.7f);
         Hold("ps", .01f);
         // The reverse sweep hits behind.
-        Hold("", 1, f.SecondaryChargedCombo);
+        Hold("", 1, fighter.SecondaryChargedCombo);
         Dummy(-2);
         Hold("", 1);
         // The missile lands 8.9 ahead; its blast pushes the dummy standing just short of it.
         Dummy(8.4f, true);
         Hold("s", 1.5f);
         Hold("", 1.6f);
-        Scene.Set(f, "health", 5);
+        Scene.Set(fighter, "health", 5);
         Combo("s", "p", 1);
-        Assert.Equal(6, Kit.Health(f));
-        Hit(f.PrimaryAction, 1, 0);
-        Hit(f.SecondaryCombo, 3, 1);
-        Hit(f.PrimaryChargedAction, 1, 1);
-        Hit(f.SecondaryChargedCombo, 1, 1);
-        Hit(f.SecondaryAction, 0, 1);
-        Hit(f.PrimaryCombo, 0, 0);
+        Assert.Equal(6, Kit.Health(fighter));
+        Hit(fighter.PrimaryAction, 1, 0);
+        Hit(fighter.SecondaryCombo, 3, 1);
+        Hit(fighter.PrimaryChargedAction, 1, 1);
+        Hit(fighter.SecondaryChargedCombo, 1, 1);
+        Hit(fighter.SecondaryAction, 0, 1);
+        Hit(fighter.PrimaryCombo, 0, 0);
     }
 
     [Fact]
@@ -203,17 +203,17 @@ public class FighterTests
         Hold("s", .01f);
         Hold("", .2f);
         Hold("p", .01f);
-        Hold("", 1, f.PrimaryCombo);
-        Assert.InRange(dummy.transform.position.z - f.transform.position.z, 0, 1.5f);
-        float z = f.transform.position.z;
+        Hold("", 1, fighter.PrimaryCombo);
+        Assert.InRange(dummy.transform.position.z - fighter.transform.position.z, 0, 1.5f);
+        float z = fighter.transform.position.z;
         Hold("", 1);
-        Assert.InRange(f.transform.position.z - z, 4.5f, 5.5f);
-        Hit(f.PrimaryAction, 1, 1);
-        Hit(f.SecondaryCombo, 1, 1);
-        Hit(f.PrimaryChargedAction, 1, 1);
-        Hit(f.SecondaryChargedCombo, 1, 1);
-        Hit(f.SecondaryAction, 0, 0);
-        Hit(f.PrimaryCombo, 0, 0);
+        Assert.InRange(fighter.transform.position.z - z, 4.5f, 5.5f);
+        Hit(fighter.PrimaryAction, 1, 1);
+        Hit(fighter.SecondaryCombo, 1, 1);
+        Hit(fighter.PrimaryChargedAction, 1, 1);
+        Hit(fighter.SecondaryChargedCombo, 1, 1);
+        Hit(fighter.SecondaryAction, 0, 0);
+        Hit(fighter.PrimaryCombo, 0, 0);
     }
 
     [Fact]
@@ -225,38 +225,38 @@ public class FighterTests
         // A second press during the 0.2 s roll does not restart it.
         Hold("s", .01f);
         Hold("", .15f);
-        Assert.Null(f.CurrentAction);
+        Assert.Null(fighter.CurrentAction);
         // 5.4 s after the start: the 5.5 s cooldown still runs.
         Hold("", 5.1f);
         Hold("s", .01f);
-        Assert.Null(f.CurrentAction);
+        Assert.Null(fighter.CurrentAction);
         Hold("", .15f);
-        f.CDR = .5f;
+        fighter.CDR = .5f;
         Hold("s", .01f);
-        Assert.Same(f.SecondaryAction, f.CurrentAction);
+        Assert.Same(fighter.SecondaryAction, fighter.CurrentAction);
         // With CDR 0.5 the cooldown is 2.75 s.
         Hold("", 2.55f);
         Hold("s", .01f);
-        Assert.Null(f.CurrentAction);
+        Assert.Null(fighter.CurrentAction);
         Hold("", .25f);
         Hold("s", .01f);
-        Assert.Same(f.SecondaryAction, f.CurrentAction);
+        Assert.Same(fighter.SecondaryAction, fighter.CurrentAction);
     }
 
     [Fact]
     public void HasteHalvesStagesAndAnimationTimes()
     {
         Spawn("Apple");
-        Animator animator = (Animator)Scene.Get(f.animations, "animator");
+        Animator animator = (Animator)Scene.Get(fighter.animations, "animator");
         Assert.Equal(5, animator.GetFloat("RollSpeed"), 3);
-        f.SetActionHaste(2);
+        fighter.SetActionHaste(2);
         Assert.Equal(10, animator.GetFloat("RollSpeed"), 3);
         Hold("s", .01f);
         Hold("", .04f);
-        Assert.Same(f.SecondaryAction, f.CurrentAction);
+        Assert.Same(fighter.SecondaryAction, fighter.CurrentAction);
         // The 0.2 s roll ends after 0.1 s.
         Hold("", .06f);
-        Assert.Null(f.CurrentAction);
+        Assert.Null(fighter.CurrentAction);
     }
 
     [Fact]
@@ -267,27 +267,27 @@ public class FighterTests
         Spawn("Pear");
         Hold("p", .01f);
         Hold("s", .01f);
-        Assert.True((bool)Scene.Get(f, "secondaryCombo"));
+        Assert.True((bool)Scene.Get(fighter, "secondaryCombo"));
         Hold("", .62f);
-        Assert.Same(f.PrimaryAction, f.CurrentAction);
+        Assert.Same(fighter.PrimaryAction, fighter.CurrentAction);
         Hold("", .07f);
-        Assert.Same(f.SecondaryCombo, f.CurrentAction);
+        Assert.Same(fighter.SecondaryCombo, fighter.CurrentAction);
         // Released during Hold: the hold ends, the shot goes (0.25 s) and nothing turns charged.
         Spawn("Strawberry");
         Hold("p", .6f);
         Hold("", .2f);
-        Assert.Same(f.PrimaryAction, f.CurrentAction);
+        Assert.Same(fighter.PrimaryAction, fighter.CurrentAction);
         Hold("", .1f);
-        Assert.Null(f.CurrentAction);
+        Assert.Null(fighter.CurrentAction);
         Hold("", 1);
-        Assert.False(seen.ContainsKey(f.PrimaryChargedAction));
+        Assert.False(seen.ContainsKey(fighter.PrimaryChargedAction));
         // A combo whose use flag is off does not start.
         Spawn("Apple");
-        Scene.Set(f, "useSecondaryCombo", false);
+        Scene.Set(fighter, "useSecondaryCombo", false);
         Combo("p", "s");
-        Assert.False((bool)Scene.Get(f, "secondaryCombo"));
-        Assert.False(seen.ContainsKey(f.SecondaryCombo));
-        Assert.False(seen.ContainsKey(f.SecondaryAction));
+        Assert.False((bool)Scene.Get(fighter, "secondaryCombo"));
+        Assert.False(seen.ContainsKey(fighter.SecondaryCombo));
+        Assert.False(seen.ContainsKey(fighter.SecondaryAction));
     }
 
     [Fact]
@@ -297,36 +297,36 @@ public class FighterTests
         // after the dash (0.2 s), on the ground and not invulnerable.
         Spawn("Blueberry");
         Dummy(-3);
-        Hold("p", 2, f.PrimaryChargedAction);
+        Hold("p", 2, fighter.PrimaryChargedAction);
         Hold("p", .15f);
-        Assert.Same(f.PrimaryChargedAction, f.CurrentAction);
+        Assert.Same(fighter.PrimaryChargedAction, fighter.CurrentAction);
         Hold("p", .1f);
-        Assert.Null(f.CurrentAction);
-        Assert.Equal(0, f.transform.position.y);
-        Assert.True((float)Scene.Get(f, "invulnerabilityTime") <= 0);
+        Assert.Null(fighter.CurrentAction);
+        Assert.Equal(0, fighter.transform.position.y);
+        Assert.True((float)Scene.Get(fighter, "invulnerabilityTime") <= 0);
         // With the dummy in the dash's area the flip runs: airborne and invulnerable.
         Hold("", 1);
         Dummy(9, true);
-        Hold("p", 2, f.PrimaryChargedAction);
+        Hold("p", 2, fighter.PrimaryChargedAction);
         Hold("p", .3f);
-        Assert.Same(f.PrimaryChargedAction, f.CurrentAction);
-        Assert.True(f.transform.position.y > .5f);
-        Assert.True((float)Scene.Get(f, "invulnerabilityTime") > 0);
+        Assert.Same(fighter.PrimaryChargedAction, fighter.CurrentAction);
+        Assert.True(fighter.transform.position.y > .5f);
+        Assert.True((float)Scene.Get(fighter, "invulnerabilityTime") > 0);
         // Peach's combo with nothing hitting her skips swing and slam, but plays the end stage.
         Spawn("Peach");
         Dummy(-5);
         Hold("s", .01f);
         Hold("p", .01f);
-        Hold("", 1, f.PrimaryCombo);
+        Hold("", 1, fighter.PrimaryCombo);
         Hold("", .35f);
-        Assert.Null(f.CurrentAction);
-        Animator animator = (Animator)Scene.Get(f.animations, "animator");
+        Assert.Null(fighter.CurrentAction);
+        Animator animator = (Animator)Scene.Get(fighter.animations, "animator");
         Assert.Equal("EndFlipEarly", animator.GetCurrentState(0));
         // Strawberry's leap needs a grapple hit: after a miss she stays where the hook left her.
         Spawn("Strawberry");
         Dummy(-3);
         Combo("s", "p");
-        Assert.Equal(-5, f.transform.position.z, 3);
+        Assert.Equal(-5, fighter.transform.position.z, 3);
     }
 
     [Fact]
@@ -335,14 +335,14 @@ public class FighterTests
         Spawn("Apple");
         Hold("p", .01f);
         Hold("", .1f);
-        f.Stun(.5f);
-        Assert.Null(f.CurrentAction);
+        fighter.Stun(.5f);
+        Assert.Null(fighter.CurrentAction);
         Hold("s", .01f);
-        Assert.Null(f.CurrentAction);
+        Assert.Null(fighter.CurrentAction);
         Hold("", .5f);
         // The stopped attack never hit; after the stun input works again.
         Assert.Equal(10, Kit.Health(dummy));
         Hold("s", .01f);
-        Assert.Same(f.SecondaryAction, f.CurrentAction);
+        Assert.Same(fighter.SecondaryAction, fighter.CurrentAction);
     }
 }
